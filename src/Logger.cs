@@ -186,9 +186,10 @@ namespace PPSign_WPF_Wrapper
         /// </summary>
         public static bool IsLogLevelSet()
         {
+            RegistryKey key = null;
             try
             {
-                RegistryKey key = Registry.CurrentUser.OpenSubKey(SUBKEY_PATH, true);
+                key = Registry.CurrentUser.OpenSubKey(SUBKEY_PATH, true);
                 if(key != null)
                 {
                     object value = key.GetValue("LogLevel");
@@ -209,6 +210,10 @@ namespace PPSign_WPF_Wrapper
             catch(Exception e)
             {
                 Console.WriteLine(e);
+            }
+            finally
+            {
+                key?.Close();
             }
             return false;
         }
