@@ -84,7 +84,7 @@ namespace PPSign_WPF_Wrapper
 
             messageId = Win32.RegisterWindowMessage(MY_MESSAGE);
             //send my handle to parent dll
-            Win32.PostMessage(win32parent, messageId, 0, (int)myHandle);
+            Win32.PostMessage(win32parent, messageId, (ushort)PdfReturnWparam.GetHandle, (int)myHandle);
             Logger.WriteLog("Wrapper", LOG_LEVEL.LL_TRACE_LOG, "Send my handle to parent dll " + win32parent.ToString());
 
             signClient = new PdfSign.PdfSignClient();
