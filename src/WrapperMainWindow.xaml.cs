@@ -157,10 +157,9 @@ namespace PPSign_WPF_Wrapper
                 // For an unknown dwData the result stays ExecAppError, so the parent still gets a
                 // ReturnCode.
                 PdfSign.ErrorCode res = PdfSign.ErrorCode.ExecAppError;
-                Win32.COPYDATASTRUCT cds = new Win32.COPYDATASTRUCT();
-                cds = (Win32.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(Win32.COPYDATASTRUCT));
+                Win32.COPYDATASTRUCT cds = (Win32.COPYDATASTRUCT)Marshal.PtrToStructure(lParam, typeof(Win32.COPYDATASTRUCT));
 
-                PdfWparam wParamType = (PdfWparam)((IntPtr)cds.dwData).ToInt32();
+                PdfWparam wParamType = (PdfWparam)cds.dwData.ToInt32();
                 Logger.WriteLog("Wrapper", LOG_LEVEL.LL_TRACE_LOG, "Got WM_COPYDATA, type is: " + wParamType.ToString());
 
                 if(wParamType == PdfWparam.StartSign)
@@ -251,8 +250,7 @@ namespace PPSign_WPF_Wrapper
         {
             try
             {
-                Win32.SIGN_PARAM data = new Win32.SIGN_PARAM();
-                data = (Win32.SIGN_PARAM)Marshal.PtrToStructure(lpData, typeof(Win32.SIGN_PARAM));
+                Win32.SIGN_PARAM data = (Win32.SIGN_PARAM)Marshal.PtrToStructure(lpData, typeof(Win32.SIGN_PARAM));
 
                 int size = Marshal.SizeOf(data);
                 Logger.WriteLog("Wrapper", LOG_LEVEL.LL_TRACE_LOG, string.Format("param size = {0}", size));
