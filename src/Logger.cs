@@ -39,8 +39,7 @@ namespace PPSign_WPF_Wrapper
                 ext = ".log";
             }
             string filenameWithoutExt = Path.GetFileNameWithoutExtension(FileName);
-            string logPath;
-            logPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + LOGPATH;
+            string logPath = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData) + LOGPATH;
             string dateToday = DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
             string sConFileLocation = logPath + filenameWithoutExt + dateToday + ext;
             if(IsNeedWritelog(llLogLevel))
@@ -57,8 +56,7 @@ namespace PPSign_WPF_Wrapper
                     {
                         using(StreamWriter sw = File.AppendText(sConFileLocation))
                         {
-                            string sLevelStr = "(str)";
-                            sLevelStr = sLevelStr.Replace("str", llLogLevel.ToString());
+                            string sLevelStr = "(str)".Replace("str", llLogLevel.ToString());
                             dateToday = DateTime.Now.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture);
                             string timestamp = "[" + dateToday + " " + DateTime.Now.ToString("HH:mm:ss:fff", CultureInfo.InvariantCulture) + "]";
                             sw.WriteLine("{0} {1} {2}", timestamp, sLevelStr, LogStr);
