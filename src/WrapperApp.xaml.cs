@@ -4,7 +4,7 @@ using System.Windows;
 namespace PPSign_WPF_Wrapper
 {
     /// <summary>
-    /// Interaction logic for App.xaml
+    /// Interaction logic for WrapperApp.xaml
     /// </summary>
     public partial class App : Application
     {

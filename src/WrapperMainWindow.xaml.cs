@@ -34,7 +34,7 @@ namespace PPSign_WPF_Wrapper
     }
 
     /// <summary>
-    /// Interaction logic for MainWindow.xaml
+    /// Interaction logic for WrapperMainWindow.xaml
     /// </summary>
     public partial class MainWindow : Window
     {
